@@ -25,6 +25,8 @@ namespace AppServer
             var endpoint = host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/");
             KnownTypesBehavior.AddTo(endpoint.Contract);
             host.Description.Behaviors.Add(new LostSession());
+            // Mono's default of 10 sessions would hold further clients until an idle session times out.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentInstances = 1000 });
             host.Open();
             return host;
         }
