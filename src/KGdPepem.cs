@@ -39,7 +39,8 @@ namespace KGdPepemBD
         }
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver arguments and repeats the last login.
-        /// Any nonzero login result becomes a COMException carrying the server's error text.
+        /// Any nonzero login result, a timeout included, becomes a COMException carrying its error
+        /// text.
         /// </summary>
         private void InicializaServer()
         {
@@ -289,11 +290,12 @@ namespace KGdPepemBD
         #endregion
 
         /// <summary>
-        /// Stores both arguments for reconnects and opens a new channel. The previous channel is
-        /// not closed here.
+        /// Stores both arguments for reconnects, aborts the previous channel and opens a new one.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
+            if (com != null)
+                ((IClientChannel)com).Abort();
             g_valueA = valueA;
             g_valueB = valueB;
             var MiChannelFactory = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
@@ -333,11 +335,11 @@ namespace KGdPepemBD
             }
             catch (TimeoutException er)
             {
-                // A timeout is not thrown. It returns 0, with p_data_out set to a boxed 0 and the
-                // timeout text in p_txtError.
+                // A timeout is not thrown. It returns -1, a failed login, with p_data_out set to a
+                // boxed 0 and the timeout text in p_txtError.
                 p_data_out = 0;
                 p_txtError = er.Message;
-                return 0;
+                return -1;
             }
             catch (System.Exception er)
             {
@@ -579,8 +581,8 @@ namespace KGdPepemBD
             }
             catch (TimeoutException er)
             {
-                // As in ProgramLogin, a timeout returns 0 with a boxed 0 in pDataOut and the
-                // timeout text in pStError, and nothing is thrown.
+                // A timeout returns 0 with a boxed 0 in pDataOut and the timeout text in
+                // pStError, and nothing is thrown.
                 pDataOut = 0;
                 pStError = er.Message;
                 return 0;

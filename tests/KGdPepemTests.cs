@@ -17,17 +17,33 @@ namespace KGdPepemBD.Tests
 
         public Server()
         {
+            Port = FreePort();
+            Console.SetOut(TextWriter.Synchronized(Log));
+            host = AppServer.Service.Start(typeof(AppServer.Service), int.Parse(Port), "Empleados", "Nomina");
+        }
+
+        public static string FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            string port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             listener.Stop();
-            Console.SetOut(TextWriter.Synchronized(Log));
-            host = AppServer.Service.Start(int.Parse(Port), "Empleados", "Nomina");
+            return port;
         }
 
         public void Dispose()
         {
             host.Close();
+        }
+    }
+
+    /// <summary>Answers a login only after the client's send timeout has passed.</summary>
+    public class StalledLogin : AppServer.Service, ServiceReference.IAppServerWcf
+    {
+        int ServiceReference.IAppServerWcf.ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            System.Threading.Thread.Sleep(new NetTcpBinding().SendTimeout + TimeSpan.FromSeconds(5));
+            return ProgramLogin(pDataIN, out pDataOUT, out pStError);
         }
     }
 
@@ -193,6 +209,14 @@ namespace KGdPepemBD.Tests
             pepem.Set_Appserver("localhost", server.Port);
             Assert.Equal(1, pepem.ProgramLogin(new object[] { "" }, out output, out error));
             Assert.Equal("User is missing", Assert.Throws<COMException>(() => pepem.AS_GetProviderNames()).Message);
+
+            // A replayed login that times out fails the call instead of retrying on a session that has none.
+            string stalledPort = Server.FreePort();
+            var stalled = AppServer.Service.Start(typeof(StalledLogin), int.Parse(stalledPort), "Empleados", "Nomina");
+            pepem = LoggedIn();
+            pepem.Set_Appserver("localhost", stalledPort);
+            Assert.Throws<COMException>(() => pepem.AS_GetProviderNames());
+            stalled.Abort();
         }
 
         [Fact]

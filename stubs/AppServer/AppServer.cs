@@ -17,11 +17,11 @@ namespace AppServer
         static string[] providers = new string[0];
         string user;
 
-        /// <summary>Hosts the service on net.tcp://localhost:port/ with the given provider names.</summary>
-        public static ServiceHost Start(int port, params string[] providerNames)
+        /// <summary>Hosts Service, or a subclass, on net.tcp://localhost:port/ with the given provider names.</summary>
+        public static ServiceHost Start(Type service, int port, params string[] providerNames)
         {
             providers = providerNames;
-            var host = new ServiceHost(typeof(Service));
+            var host = new ServiceHost(service);
             var endpoint = host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/");
             KnownTypesBehavior.AddTo(endpoint.Contract);
             host.Description.Behaviors.Add(new LostSession());
@@ -33,7 +33,7 @@ namespace AppServer
 
         public static void Main(string[] args)
         {
-            Start(int.Parse(args[0]), args.Skip(1).ToArray());
+            Start(typeof(Service), int.Parse(args[0]), args.Skip(1).ToArray());
             Console.WriteLine("AppServer listening on port " + args[0] + " with providers " + Show(providers));
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
