@@ -28,7 +28,7 @@ namespace KGdPepemBD
         /// </summary>
         private object g_data_in, g_data_out;
         private String g_Txterror = "";
-        private String g_valueA, g_valueB;
+        private String g_host, g_port;
         /// <summary>
         /// Text appended to the COM error when a call times out or, for most non-provider methods,
         /// when communication fails.
@@ -46,7 +46,7 @@ namespace KGdPepemBD
         {
             // A channel that has thrown CommunicationException may be faulted, so a new one is
             // built rather than reopening the old one.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if ((ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0))
                 throw new COMException(g_Txterror);
         }
@@ -296,10 +296,9 @@ namespace KGdPepemBD
         {
             if (com != null)
                 ((IClientChannel)com).Abort();
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var MiChannelFactory = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
-            com = MiChannelFactory.Channel;
+            g_host = valueA;
+            g_port = valueB;
+            com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
         }
         /// <summary>
         /// Records p_data_in before the call, so even a failed login becomes the payload

@@ -7,16 +7,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel of contract T to the application server at net.tcp://valueA:valueB/.
+    /// Opens a session channel of contract T to the application server at net.tcp://host:port/.
     /// Each instance builds a new channel, so a faulted one is never reused.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String host, String port)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + ":" + valueB + "/");
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + host + ":" + port + "/");
             KnownTypesBehavior.AddTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
