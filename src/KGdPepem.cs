@@ -47,7 +47,7 @@ namespace KGdPepemBD
             // A channel that has thrown CommunicationException may be faulted, so a new one is
             // built rather than reopening the old one.
             Set_Appserver(g_host, g_port);
-            if ((ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0))
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
                 throw new COMException(g_Txterror);
         }
 
@@ -108,7 +108,7 @@ namespace KGdPepemBD
                 Params = "";
 
             Object[] parametros;
-            if (Params is object[] && !(Params is DBNull))            
+            if (Params is object[])
                 parametros = (object[])Params;            
             else
             {
@@ -309,9 +309,8 @@ namespace KGdPepemBD
             try
             {
                 g_data_in = p_data_in;
-                object[] parametro1 = (object[])p_data_in;
                 Object[] pSalida;
-                Int32 result = com.ProgramLogin(parametro1, out pSalida, out p_txtError);
+                Int32 result = com.ProgramLogin((object[])p_data_in, out pSalida, out p_txtError);
                 p_data_out = pSalida;
                 return result;
             }
@@ -363,7 +362,7 @@ namespace KGdPepemBD
             try
             {
                 Object[] parametro_out;
-                Int32 result = (com.Generic(parametro, out parametro_out));
+                Int32 result = com.Generic(parametro, out parametro_out);
                 pDataOUT = parametro_out;
                 return result;
             }
@@ -419,7 +418,6 @@ namespace KGdPepemBD
             try
             {
                 com.ActualizarSalidas(pStCodProg);
-                return;
             }
             catch (System.ServiceModel.FaultException er)
             {
@@ -427,9 +425,7 @@ namespace KGdPepemBD
             }
             catch (System.ServiceModel.CommunicationException er)
             {
-
                 throw new COMException(er.GetType().FullName + "  " + Message);
-
             }
             catch (TimeoutException er)
             {
@@ -450,8 +446,7 @@ namespace KGdPepemBD
             try
             {
                 Object[] parametro_out;
-                Object[] ps_programa = (Object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(ps_programa, pStParams, pStTipUsua, pStCodUsua, out parametro_out);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out parametro_out);
                 pDataOUT = parametro_out;
             }
             catch (System.ServiceModel.FaultException er)
@@ -480,9 +475,7 @@ namespace KGdPepemBD
         {
             try
             {
-                Object[] parametro1 = (Object[])pDataIN;
-                Int32 result = com.GenerarRMT(parametro1);
-                return result;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException er)
             {
@@ -506,8 +499,7 @@ namespace KGdPepemBD
         {
             try
             {
-                Object[] parametro1 = (Object[])pDataIN;
-                com.AsignaEmpresa(parametro1);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException er)
             {
@@ -535,9 +527,8 @@ namespace KGdPepemBD
         {
             try
             {
-                Object[] parametro1 = (Object[])pDataIN;
                 Object[] parametro_out;
-                Int32 result = (com.EjecutarSQL(parametro1, out parametro_out, out pStError));
+                Int32 result = com.EjecutarSQL((Object[])pDataIN, out parametro_out, out pStError);
                 pDataOUT = parametro_out;
                 return result;
             }
@@ -563,9 +554,8 @@ namespace KGdPepemBD
         {
             try
             {
-                Object[] parametro1 = (Object[])pDataIn;
                 Object[] paramSalida;
-                Int32 result = (com.Procesar(parametro1, out paramSalida, out pStError));
+                Int32 result = com.Procesar((Object[])pDataIn, out paramSalida, out pStError);
                 pDataOut = paramSalida;
 
                 return result;
@@ -599,9 +589,8 @@ namespace KGdPepemBD
         {
             try
             {
-                Object[] parametro1 = (Object[])pDataIn;
                 Object[] objSalida;
-                Int32 result = (com.Progreso(parametro1, out objSalida, out pStError));
+                Int32 result = com.Progreso((Object[])pDataIn, out objSalida, out pStError);
                 pDataOut = objSalida;
                 return result;
             }
